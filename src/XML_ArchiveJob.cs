@@ -1,0 +1,68 @@
+namespace VelbeVio
+{
+    using System;
+    using System.Diagnostics;
+    using System.Xml;
+
+    internal class XML_ArchiveJob
+    {
+
+        private string m_sNewFileName;
+        private XmlDocument m_xmlDoc;
+        private TraceSource trace;
+
+        public XML_ArchiveJob(string sNewFileName, TraceSource traceIn)
+        {
+            this.m_sNewFileName = sNewFileName;
+            this.m_xmlDoc = new XmlDocument();
+            this.trace = traceIn;
+        }
+
+        /// <summary>
+        /// Appends to the shared document, so calling it twice on one instance adds a second
+        /// declaration and root and makes Save fail.
+        /// </summary>
+        private bool BuildArchivedJobFile(string sName, uint nCopies)
+        {
+            this.m_xmlDoc.AppendChild(this.m_xmlDoc.CreateXmlDeclaration("1.0", "UTF-8", "no"));
+            XmlElement newChild = this.m_xmlDoc.CreateElement("PTJOB");
+            this.m_xmlDoc.AppendChild(newChild);
+            XmlElement element = this.m_xmlDoc.CreateElement("JOB_PROPERTIES");
+            XmlElement element2 = this.m_xmlDoc.CreateElement("JOB_NAME");
+            element.AppendChild(element2);
+            element2.AppendChild(this.m_xmlDoc.CreateTextNode(sName));
+            element2 = this.m_xmlDoc.CreateElement("AUTHOR");
+            element.AppendChild(element2);
+            element2.AppendChild(this.m_xmlDoc.CreateTextNode("LCD"));
+            element2 = this.m_xmlDoc.CreateElement("ARCHIVED_JOB");
+            element.AppendChild(element2);
+            // Writes "True", the text form bool.ToString gives.
+            element2.AppendChild(this.m_xmlDoc.CreateTextNode(true.ToString()));
+            element2 = this.m_xmlDoc.CreateElement("COPIES");
+            element.AppendChild(element2);
+            element2.AppendChild(this.m_xmlDoc.CreateTextNode(nCopies.ToString()));
+            newChild.AppendChild(element);
+            return true;
+        }
+
+        /// <summary>
+        /// Any failure, including save errors, is traced and reported as false rather than thrown.
+        /// </summary>
+        public bool CreateArchiveJobFile(string sOrigFileName, uint nCopies)
+        {
+            bool flag = true;
+            try
+            {
+                this.trace.TraceEvent(TraceEventType.Information, 1, "Create Archive Job: {0}.  {1} copies.", new object[] { sOrigFileName, nCopies });
+                this.BuildArchivedJobFile(sOrigFileName, nCopies);
+                this.m_xmlDoc.Save(this.m_sNewFileName);
+            }
+            catch (Exception exception)
+            {
+                this.trace.TraceEvent(TraceEventType.Critical, 1, "Create Archive Job File error. " + exception.Message);
+                flag = false;
+            }
+            return flag;
+        }
+    }
+}
