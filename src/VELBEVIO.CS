@@ -352,7 +352,8 @@ namespace VelbeVio
             trace.Listeners.Add(myListener);
             trace.TraceEvent(TraceEventType.Information, 1, "\n\n######## VelbeVio started - ver x.xx ##########");
 
-            string sCurrentPath     = System.AppDomain.CurrentDomain.BaseDirectory;
+            // The folder must end in its separator: mono-service gives it without one.
+            string sCurrentPath     = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string sStatusFile      = sLogBasePath + "\\Status\\PTP_Status.xml";
 
             // Initialize the state machine here
@@ -392,6 +393,7 @@ namespace VelbeVio
 		protected override void OnStop()
 		{
             trace.TraceEvent(TraceEventType.Information, 1, "Stopping VelbeVio...");
+            m_myThreadObject.RequestStop();
 
             trace.Flush();
 		}
