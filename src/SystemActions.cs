@@ -248,7 +248,7 @@ namespace VelbeVio
       try
       {
         String sMyJobFile = @"c:\PTPJobs\Clients\LCD";
-        int iSlash = sJobFile.LastIndexOf(@"\");
+        int iSlash = sJobFile.LastIndexOf(Path.DirectorySeparatorChar);
         sMyJobFile += sJobFile.Substring(iSlash);
         GetUniqueFileNameFromExisting(ref sMyJobFile);
 

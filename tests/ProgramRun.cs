@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit.Sdk;
 
@@ -23,6 +24,7 @@ namespace VelbeVio.Tests
 
         public readonly string sFolder = NewFolder();
         private readonly List<string> m_Output = new List<string>();
+        private readonly string[] m_Screen = { "", "", "", "", "" };
         private Process m_Process;
         private int m_nNext;
 
@@ -83,6 +85,10 @@ namespace VelbeVio.Tests
                 if (e.Data != null)
                 {
                     m_Output.Add(e.Data);
+                    if (e.Data.StartsWith("LCD line ") && e.Data.Length > 11)
+                    {
+                        m_Screen[e.Data[9] - '0'] = e.Data.Substring(12);
+                    }
                 }
             }
         }
@@ -134,6 +140,15 @@ namespace VelbeVio.Tests
             }
         }
 
+        /// <summary>What the panel shows on line nLine now.</summary>
+        public string Screen(int nLine)
+        {
+            lock (m_Output)
+            {
+                return m_Screen[nLine];
+            }
+        }
+
         public string[] Printed(int nFrom)
         {
             lock (m_Output)
@@ -142,14 +157,24 @@ namespace VelbeVio.Tests
             }
         }
 
-        public void WaitForFile(string sName, string sText = "")
+        /// <summary>Waits for the file to exist and to hold a match of the pattern.</summary>
+        public void WaitForFile(string sName, string sPattern = "")
         {
-            Until(() => System.IO.File.Exists(File(sName)) && Read(sName).Contains(sText), sName + " holding '" + sText + "'");
+            Until(() => System.IO.File.Exists(File(sName)) && Regex.IsMatch(Read(sName), sPattern), sName + " holding '" + sPattern + "'");
         }
 
-        public void WaitForLog(string sText)
+        public void WaitForLog(string sPattern)
         {
-            WaitForFile(sLogFile, sText);
+            WaitForFile(sLogFile, sPattern);
+        }
+
+        /// <summary>
+        /// Waits until the first status poll has redrawn the screen for the new ink levels, so that
+        /// no key races that redraw.
+        /// </summary>
+        public void WaitForInkRedraw()
+        {
+            WaitForLog("ink changed.*\n.*State updated");
         }
 
         public void WaitForExit()

@@ -57,6 +57,7 @@ namespace VelbeVio.Tests
                     "<SERVER_SETTINGS><LCD_SERVICE_VER>1.2.3</LCD_SERVICE_VER><PTPUBLISHER_SERVICE_VER>4.5.6</PTPUBLISHER_SERVICE_VER></SERVER_SETTINGS>");
                 run.Start();
                 run.WaitForLCD("4 Enter: menu");
+                run.WaitForInkRedraw();
                 run.Press(5);
                 run.WaitForLCD("1 >Archived Jobs", "2  Cancel Jobs", "3  Maintenance", "4  System");
                 run.Press(2);
