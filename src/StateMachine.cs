@@ -109,9 +109,10 @@ namespace VelbeVio
             m_fCoverJustOpened = false;
 
             // Init LCD properties on each refresh, just to make
-            // sure the LCD matches what we've got in the State Machine
-            m_nBacklightLCD = 0;
-            m_nContrastLCD = 0;
+            // sure the LCD matches what we've got in the State Machine:
+            // no setting is uint.MaxValue, so the next value is always sent, a dim value of 0 too.
+            m_nBacklightLCD = uint.MaxValue;
+            m_nContrastLCD = uint.MaxValue;
 
             m_LastRobotStatus = new RobotStatus();
             
