@@ -110,7 +110,6 @@ namespace VelbeVio.Tests
         {
             using (ProgramRun run = StartAtMainMenu())
             {
-                File.Copy(run.File("CleanJob.ptpt"), run.File(@"c:\Program Files\Torlafen Technology\VelbeVio\CleanJob.ptpt"));
                 Action<int[], string[]> act = (keys, expected) =>
                 {
                     int nMark = run.Mark();
@@ -137,7 +136,6 @@ namespace VelbeVio.Tests
         {
             using (ProgramRun run = new ProgramRun())
             {
-                File.Copy(run.File("CleanJob.ptpt"), run.File(@"c:\Program Files\Torlafen Technology\VelbeVio\CleanJob.ptpt"));
                 run.Write(ProgramRun.sStatusFile, ProgramRun.Status(ProgramRun.sIdle, ProgramRun.Job(1, "Busy", 5, 0), ProgramRun.Cartridges(50, 50)));
                 run.Start();
                 run.WaitFor("printer: 27 4 14 8 0 0 0 53");

@@ -35,6 +35,8 @@ namespace VelbeVio.Tests
             {
                 System.IO.File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sFile), File(sFile));
             }
+            // The clean job where the program's installation keeps it.
+            System.IO.File.Copy(File("CleanJob.ptpt"), File(@"c:\Program Files\Torlafen Technology\VelbeVio\CleanJob.ptpt"));
         }
 
         public string File(string sName)
