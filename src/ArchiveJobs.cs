@@ -95,6 +95,8 @@ namespace VelbeVio
         		    trace.TraceEvent(TraceEventType.Error,
 				        1,
 				        "Exception loading " + myJobInfo.sFileName + " Error: " + excep.Message);
+                    if (fsInFile != null)
+                        fsInFile.Close();
                     return false;
                 }
 

@@ -173,11 +173,11 @@ namespace VelbeVio
 
         protected virtual void OnButtonPress(ButtonEventArgs e)
         {
-            // The handler field is read twice, so a remove on another thread between the check and
-            // the call could leave it null.
-            if (this.buttonPressedHandler != null)
+            // The handler is read once, so a remove on another thread cannot leave it null here.
+            ButtonEventHandler handler = this.buttonPressedHandler;
+            if (handler != null)
             {
-                this.buttonPressedHandler(this, e);
+                handler(this, e);
             }
         }
 

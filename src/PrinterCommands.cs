@@ -121,9 +121,12 @@ namespace VelbeVio
                 }
 
 
-                // Throttle if we are looping
+                // Throttle if we are looping; a printer still busy at the end is not ready
                 if (maxWait-- < 1)
+                {
+                    bRet = false;
                     break;
+                }
                 System.Threading.Thread.Sleep(1000);
 
             } while (true);
@@ -148,6 +151,7 @@ namespace VelbeVio
             // Next, send the bytes to the printer
             WriteReadPrinter wrp = new WriteReadPrinter();
             bRet = wrp.SendBytesToPrinter(m_sPrinter, pBytesToSend, dwCount);
+            Marshal.FreeCoTaskMem(pBytesToSend);
 
             return bRet;
         }

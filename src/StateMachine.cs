@@ -432,8 +432,8 @@ namespace VelbeVio
                 }
                 else
                 {
-                    // Plain menus have no paging, so the selector is clamped to lines 1 to 4.
-                    if (m_State.LineSelected < 4)
+                    // Plain menus have no paging, so the selector stays on the selectable lines 1 to 4.
+                    if (m_State.LineSelected < 4 && m_State.GetLCDLine(m_State.LineSelected + 1).fSelector)
                     {
                         m_State.LineSelected++;
                     }
@@ -488,7 +488,7 @@ namespace VelbeVio
                 }
                 else
                 {
-                    if (m_State.LineSelected > 1)
+                    if (m_State.LineSelected > 1 && m_State.GetLCDLine(m_State.LineSelected - 1).fSelector)
                     {
                         m_State.LineSelected--;
                     }

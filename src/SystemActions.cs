@@ -22,7 +22,7 @@ namespace VelbeVio
       string sCmd = sSystemCommand.ToLower();
       if (sCmd.Contains("act_dos_command:"))
       {
-        string sDosCmdLine = sCmd.Substring("act_dos_command:".Length);
+        string sDosCmdLine = sSystemCommand.Substring("act_dos_command:".Length);
         Send_Dos_Command(sDosCmdLine);        
       }
       switch (sCmd)
@@ -339,6 +339,7 @@ namespace VelbeVio
         myProcInfo.UseShellExecute = false;
         myProc.StartInfo = myProcInfo;
         myProc.Start();
+        myProc.Dispose();
       }      
       catch (Exception eIn)
       {

@@ -15,7 +15,7 @@ namespace VelbeVio
         }
 
         /// <summary>
-        /// Exit code 0 is used even after a crash, so callers cannot tell it from a normal exit.
+        /// Exits with code 1, so callers can tell a crash from a normal exit.
         /// </summary>
         public void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
@@ -23,7 +23,7 @@ namespace VelbeVio
             // The report is written before exit; an exception inside LogException escapes this
             // handler.
             LogException(SettingsPath, ex);
-            Environment.Exit(0);
+            Environment.Exit(1);
         }
 
         //LogException builds the error message and crash folder name, then saves the exception report.

@@ -30,7 +30,7 @@ namespace VelbeVio
         if (!String.IsNullOrEmpty(s) && s == sService)
         {
           //This key contains the product matching the desired setup
-          sReturnVer = childSubkey.GetValue("DisplayVersion").ToString();
+          sReturnVer = childSubkey.GetValue("DisplayVersion")?.ToString();
           childSubkey.Close();
           break;
         }

@@ -57,7 +57,7 @@ namespace VelbeVio
 
     public bool	GetLCDXMLSettings()
     {
-        FileStream fsInFile;
+        FileStream fsInFile = null;
         XmlDocument docXML = new XmlDocument();
         docXML.XmlResolver = null;
 
@@ -72,8 +72,6 @@ namespace VelbeVio
             // for writing.
             fsInFile = new FileStream(m_sSettingsFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             docXML.Load(fsInFile);
-            // Close is skipped if Load throws, so the stream is left to the garbage collector on a
-            // malformed file.
             fsInFile.Close();
 
         }
@@ -83,6 +81,8 @@ namespace VelbeVio
             trace.TraceEvent(TraceEventType.Error,
                 1,
                 "Exception loading " + m_sSettingsFile + " Error: " + excep.Message);
+            if (fsInFile != null)
+                fsInFile.Close();
             // A load failure returns false with every field still at its constructor default.
             return false;
         }

@@ -55,6 +55,8 @@ public class XML_RobotInfo
 			trace.TraceEvent(TraceEventType.Critical,
 				1,
 				"GetRobotInfo: XML Status Load Error. " + excep.Message);
+            if (fsInFile != null)
+                fsInFile.Close();
 			// A load failure skips parsing entirely, so myRobotInfo is left untouched.
 			status = false;
         }

@@ -57,8 +57,6 @@ namespace VelbeVio
 				// false with an empty list.
 				objIORead = new FileStream(m_sStatusFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);    
                 xmlDocStatus.Load(objIORead);
-                // The stream is closed only on success; when Load throws, it is left open until
-                // collected.
                 if (objIORead != null)
                 {
                     objIORead.Close();
@@ -67,6 +65,10 @@ namespace VelbeVio
             catch (Exception eIO) 
             {
 				trace.TraceEvent(TraceEventType.Critical, 1, "GetActiveJobs - XML Error. " + eIO.Message);
+				if (objIORead != null)
+				{
+					objIORead.Close();
+				}
 				bMatch = false;
             }
 			

@@ -49,6 +49,10 @@ namespace VelbeVio
       catch (Exception eIn)
       {
         trace.TraceEvent(TraceEventType.Critical, 1, "XML Status Load Error. " + eIn.Message);
+        if (xmlSettingFileStream != null)
+        {
+          xmlSettingFileStream.Close();
+        }
         fContinue = false;
       }
 
@@ -58,7 +62,7 @@ namespace VelbeVio
         {
           XmlNode MyNode = xmlSettingsDoc.SelectSingleNode("/SERVER_SETTINGS");
           fGot = XmlHelper.GetItemValue(MyNode, "LCD_SERVICE_VER", ref m_sLCDServiceVer);
-          fGot = XmlHelper.GetItemValue(MyNode, "PTPUBLISHER_SERVICE_VER", ref m_sPTPServiceVer);
+          fGot &= XmlHelper.GetItemValue(MyNode, "PTPUBLISHER_SERVICE_VER", ref m_sPTPServiceVer);
           m_fGotVersions = fGot;
         }
         catch (XmlException eIn)

@@ -2,7 +2,8 @@
  * Stand-in for winspool.Drv, the Windows print spooler, through which the program talks to the
  * robot's printer; built as a shared object under that file name. Every call succeeds. The bytes
  * sent to the printer are printed on standard output as "printer: 27 4 156 0 0 0 0 187". A status
- * read gives a block whose byte 70 is 'I': the printer is idle.
+ * read gives a block whose byte 70 is the first character of the file winspool.status in the
+ * working folder, or 'I' (idle) without that file, and prints "printer status: I".
  */
 #include <stdio.h>
 #include <string.h>
@@ -41,9 +42,18 @@ int SetPrinterData(void *hPrinter, const char *sValueName, int nType, unsigned c
 
 int GetPrinterData(void *hPrinter, const char *sValueName, int *pType, unsigned char *pData, int nSize, int *pNeeded)
 {
+    char cState = 'I';
+    FILE *pFile = fopen("winspool.status", "r");
+    if (pFile != NULL)
+    {
+        cState = (char)fgetc(pFile);
+        fclose(pFile);
+    }
+    printf("printer status: %c\n", cState);
+    fflush(stdout);
     memset(pData, 0, nSize);
     if (nSize > 70)
-        pData[70] = 'I';
+        pData[70] = cState;
     *pNeeded = nSize;
     return 0;
 }

@@ -128,6 +128,17 @@ namespace VelbeVio.Tests
                 act(new[] { 2, 2, 2, 5, 2, 5 }, new[] { "printer: 27 4 9 0 0 0 0 40" });
                 act(new[] { 5 }, new string[0]);
                 run.WaitForFile(ProgramRun.sClientFolder + "CleanJob.ptpt", "<JOB_NAME>CleanJob</JOB_NAME>");
+
+                // A printer that stays busy through the whole wait gets no motion command.
+                run.Write("winspool.status", "B");
+                int nBusy = run.Mark();
+                run.Press(2, 2, 5, 2, 2, 5, 5);
+                for (int i = 0; i < 31; i++)
+                {
+                    run.WaitFor("printer status: B");
+                }
+                act(new[] { 2, 2, 2, 5, 2, 5 }, new[] { "printer: 27 4 9 0 0 0 0 40" });
+                Assert.DoesNotContain("printer: 27 4 149 0 0 0 0 180", run.Printed(nBusy));
             }
         }
 

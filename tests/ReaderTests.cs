@@ -109,6 +109,9 @@ namespace VelbeVio.Tests
             myListener.WriteLine("after");
             myListener.Close();
             Assert.Equal("after" + Environment.NewLine, File.ReadAllText(sLog));
+
+            // A log folder that is missing leaves the log unwritten, and the trace goes on.
+            new MyTraceListener(Path.GetFullPath("missing/trace.log")).WriteLine("first");
         }
     }
 }

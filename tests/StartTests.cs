@@ -53,6 +53,10 @@ namespace VelbeVio.Tests
                 run.Write(ProgramRun.sStatusFile, ProgramRun.Status(ProgramRun.sIdle + "<FW>2.07</FW>",
                     "<JOB><NAME>Done</NAME><DISCS>12</DISCS><STATISTICS><COMPLETED>5</COMPLETED></STATISTICS></JOB>",
                     ProgramRun.Cartridges(35, 65)));
+                // A menu whose first and last lines are not selectable.
+                run.Write("LCDStateMachine.xml", run.Read("LCDStateMachine.xml")
+                    .Replace("<LCD text=\"{0}Reset Service\" arg1=\"selector\" next_state=\"ST_idle_state\" action=\"act_reset_ptp\"/>", "<LCD text=\"Service\"/>")
+                    .Replace("<LCD text=\"{0}Back\" arg1=\"selector\" next_state=\"ST_system\"/>", "<LCD text=\"X: back\"/>"));
                 run.Write(@"c:\PTPJobs\PTServiceSettings.xml",
                     "<SERVER_SETTINGS><LCD_SERVICE_VER>1.2.3</LCD_SERVICE_VER><PTPUBLISHER_SERVICE_VER>4.5.6</PTPUBLISHER_SERVICE_VER></SERVER_SETTINGS>");
                 run.Start();
@@ -70,7 +74,13 @@ namespace VelbeVio.Tests
                 run.WaitForLCD("1 PC: " + Environment.MachineName, "2 LCD ver: 1.2.3", "3 PTP ver: 4.5.6", "4 Robot FW: 2.07");
                 run.Press(6);
                 run.WaitForLCD("1 >Versions");
-                run.Press(6);
+                run.Press(2, 5);
+                run.WaitForLCD("1 Service", "2 >Stop Service");
+                run.Press(1, 2);
+                run.WaitForLCD("3 >Start Service");
+                run.Press(2, 1);
+                run.WaitForLCD("2 >Stop Service");
+                run.Press(6, 6);
                 run.WaitForLCD("1 >Archived Jobs");
                 run.Press(2, 2, 5);
                 run.WaitForLCD("1 >Clean Print");
