@@ -2,7 +2,6 @@ namespace VelbeVio
 {
     using System;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Text;
     using System.Threading;
@@ -11,7 +10,6 @@ namespace VelbeVio
     {
 
         private TraceSource trace;
-        private ButtonEventHandler buttonPressedHandler;
         private LCDButtonCallBack m_LCDButtonCallBack;
         private string m_sLine1;
         private string m_sLine2;
@@ -28,7 +26,7 @@ namespace VelbeVio
         private static extern uint LCD_WriteAllLines([MarshalAs(UnmanagedType.LPStr)] string ptszLine1, [MarshalAs(UnmanagedType.LPStr)] string ptszLine2, [MarshalAs(UnmanagedType.LPStr)] string ptszLine3, [MarshalAs(UnmanagedType.LPStr)] string ptszLine4);
 
         [DllImport("PTXR_LCD.dll", EntryPoint = "LCD_SetButtonCallback", CharSet = CharSet.Ansi)]
-        public static extern uint LCD_SetButtonCallback(LCDButtonCallBack x);
+        public static extern uint LCD_SetButtonCallback(LCDButtonCallBack callback);
 
         [DllImport("PTXR_LCD.dll", EntryPoint = "LCD_SetBackLight", CharSet = CharSet.Ansi)]
         private static extern uint LCD_SetBackLight(uint nValue);
@@ -60,17 +58,7 @@ namespace VelbeVio
         [DllImport("PTXR_LCD.dll", EntryPoint = "LCD_SetSpecialCharacter", CharSet = CharSet.Ansi)]
         private static extern uint LCD_SetSpecialCharacter(uint nFontNum, byte[] pCharData);
 
-        public event ButtonEventHandler EventButtonPressed
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add {
-                this.buttonPressedHandler = (ButtonEventHandler)Delegate.Combine(this.buttonPressedHandler, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove {
-                this.buttonPressedHandler = (ButtonEventHandler)Delegate.Remove(this.buttonPressedHandler, value);
-            }
-        }
+        public event ButtonEventHandler EventButtonPressed;
 
         public LCD_DLL(TraceSource traceIn)
         {
@@ -105,10 +93,9 @@ namespace VelbeVio
         /// </summary>
         public uint ButtonPressed(int nButtonPressed, int nButtonReleased)
         {
-            uint num = 0;
             ButtonEventArgs e = new ButtonEventArgs(nButtonPressed, nButtonReleased);
             this.OnButtonPress(e);
-            return num;
+            return 0;
         }
 
         public string getLine1()
@@ -137,14 +124,14 @@ namespace VelbeVio
         /// </summary>
         public bool GetLineFromLCD(ref string sLine, uint nLineNum)
         {
-            bool flag = false;
+            bool fRet = false;
             StringBuilder buffer = new StringBuilder(30);
             if (LCD_GetLine(buffer, nLineNum) == 0)
             {
-                flag = true;
+                fRet = true;
             }
             sLine = buffer.ToString();
-            return flag;
+            return fRet;
         }
 
         /// <summary>
@@ -153,28 +140,28 @@ namespace VelbeVio
         /// </summary>
         public bool InitLCD()
         {
-            uint num = 0;
-            bool flag = false;
+            uint nRet = 0;
+            bool fRet = false;
             try
             {
-                num = LCD_Init();
-                this.trace.TraceEvent(TraceEventType.Verbose, 1, "LCD_Init returned " + num.ToString());
-                if (num == 0)
+                nRet = LCD_Init();
+                this.trace.TraceEvent(TraceEventType.Verbose, 1, "LCD_Init returned " + nRet.ToString());
+                if (nRet == 0)
                 {
-                    flag = true;
+                    fRet = true;
                 }
             }
             catch (Exception exception)
             {
                 this.trace.TraceEvent(TraceEventType.Critical, 1, "InitLCD: " + exception.Message);
             }
-            return flag;
+            return fRet;
         }
 
         protected virtual void OnButtonPress(ButtonEventArgs e)
         {
             // The handler is read once, so a remove on another thread cannot leave it null here.
-            ButtonEventHandler handler = this.buttonPressedHandler;
+            ButtonEventHandler handler = this.EventButtonPressed;
             if (handler != null)
             {
                 handler(this, e);
@@ -183,22 +170,22 @@ namespace VelbeVio
 
         public bool PingLCD()
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_Ping() == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         public bool ResetLCD()
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_Reset() == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         /// <summary>
@@ -252,44 +239,44 @@ namespace VelbeVio
                 }
             }
             this.trace.TraceEvent(TraceEventType.Verbose, 1, " ------ UPDATING DISPLAY -------");
-            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE1: {0}", new object[] { sLine1 });
-            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE2: {0}", new object[] { sLine2 });
-            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE3: {0}", new object[] { sLine3 });
-            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE4: {0}", new object[] { sLine4 });
-            bool flag = false;
+            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE1: {0}", sLine1);
+            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE2: {0}", sLine2);
+            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE3: {0}", sLine3);
+            this.trace.TraceEvent(TraceEventType.Verbose, 1, " LINE4: {0}", sLine4);
+            bool fWritten = false;
             // Only lines that differ from the cached copy are written, which cuts traffic to the
             // display.
             if (sLine1 != this.m_sLine1)
             {
-                flag = true;
+                fWritten = true;
                 LCD_WriteLine(sLine1, 1);
             }
             if (sLine2 != this.m_sLine2)
             {
-                if (flag)
+                if (fWritten)
                 {
                     // The 5 ms pause is taken only between two writes, never before the first.
                     Thread.Sleep(5);
                 }
-                flag = true;
+                fWritten = true;
                 LCD_WriteLine(sLine2, 2);
             }
             if (sLine3 != this.m_sLine3)
             {
-                if (flag)
+                if (fWritten)
                 {
                     Thread.Sleep(5);
                 }
-                flag = true;
+                fWritten = true;
                 LCD_WriteLine(sLine3, 3);
             }
             if (sLine4 != this.m_sLine4)
             {
-                if (flag)
+                if (fWritten)
                 {
                     Thread.Sleep(5);
                 }
-                // No flag update is needed after the last line.
+                // No fWritten update is needed after the last line.
                 LCD_WriteLine(sLine4, 4);
             }
             // The cache is updated whether or not the native writes succeeded, and the method
@@ -303,42 +290,42 @@ namespace VelbeVio
 
         public bool setBackLight(uint nValue)
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_SetBackLight(nValue) == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         public bool setContrast(uint nValue)
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_SetContrast(nValue) == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         public bool setCursorPosition(uint nColumn, uint nRow)
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_SetCursorPosition(nColumn, nRow) == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         public bool setCursorStyle(uint nValue)
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_SetCursorStyle(nValue) == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         /// <summary>
@@ -375,12 +362,12 @@ namespace VelbeVio
 
         public bool SetCurrentStateAsBootState()
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_StoreAsBootState() == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         /// <summary>
@@ -389,12 +376,12 @@ namespace VelbeVio
         /// </summary>
         public bool CreateSpecialChar(uint nCharNum, ref byte[] bByteArray)
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_SetSpecialCharacter(nCharNum, bByteArray) == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
 
         /// <summary>
@@ -403,12 +390,12 @@ namespace VelbeVio
         /// </summary>
         public bool StartButtonMonitor(uint nFrequency)
         {
-            bool flag = false;
+            bool fRet = false;
             if (LCD_StartButtonMonitor(nFrequency) == 0)
             {
-                flag = true;
+                fRet = true;
             }
-            return flag;
+            return fRet;
         }
     }
 }
