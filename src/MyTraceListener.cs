@@ -23,7 +23,7 @@ namespace VelbeVio
             lock (this.LogLock)
             {
                 FileInfo fileInfo = new FileInfo(this.sLogFile);
-                if (fileInfo.Exists && ((double) (fileInfo.Length / 0x400L)) > 1024.0)
+                if (fileInfo.Exists && (fileInfo.Length / 1024) > 1024)
                 {
                     // The writer is closed first so the file can be recreated; the base class
                     // reopens it on the next write.

@@ -25,23 +25,22 @@ namespace VelbeVio
         private bool BuildArchivedJobFile(string sName, uint nCopies)
         {
             this.m_xmlDoc.AppendChild(this.m_xmlDoc.CreateXmlDeclaration("1.0", "UTF-8", "no"));
-            XmlElement newChild = this.m_xmlDoc.CreateElement("PTJOB");
-            this.m_xmlDoc.AppendChild(newChild);
-            XmlElement element = this.m_xmlDoc.CreateElement("JOB_PROPERTIES");
-            XmlElement element2 = this.m_xmlDoc.CreateElement("JOB_NAME");
-            element.AppendChild(element2);
-            element2.AppendChild(this.m_xmlDoc.CreateTextNode(sName));
-            element2 = this.m_xmlDoc.CreateElement("AUTHOR");
-            element.AppendChild(element2);
-            element2.AppendChild(this.m_xmlDoc.CreateTextNode("LCD"));
-            element2 = this.m_xmlDoc.CreateElement("ARCHIVED_JOB");
-            element.AppendChild(element2);
-            // Writes "True", the text form bool.ToString gives.
-            element2.AppendChild(this.m_xmlDoc.CreateTextNode(true.ToString()));
-            element2 = this.m_xmlDoc.CreateElement("COPIES");
-            element.AppendChild(element2);
-            element2.AppendChild(this.m_xmlDoc.CreateTextNode(nCopies.ToString()));
-            newChild.AppendChild(element);
+            XmlElement jobElem = this.m_xmlDoc.CreateElement("PTJOB");
+            this.m_xmlDoc.AppendChild(jobElem);
+            XmlElement propertiesElem = this.m_xmlDoc.CreateElement("JOB_PROPERTIES");
+            XmlElement itemElem = this.m_xmlDoc.CreateElement("JOB_NAME");
+            propertiesElem.AppendChild(itemElem);
+            itemElem.AppendChild(this.m_xmlDoc.CreateTextNode(sName));
+            itemElem = this.m_xmlDoc.CreateElement("AUTHOR");
+            propertiesElem.AppendChild(itemElem);
+            itemElem.AppendChild(this.m_xmlDoc.CreateTextNode("LCD"));
+            itemElem = this.m_xmlDoc.CreateElement("ARCHIVED_JOB");
+            propertiesElem.AppendChild(itemElem);
+            itemElem.AppendChild(this.m_xmlDoc.CreateTextNode("True"));
+            itemElem = this.m_xmlDoc.CreateElement("COPIES");
+            propertiesElem.AppendChild(itemElem);
+            itemElem.AppendChild(this.m_xmlDoc.CreateTextNode(nCopies.ToString()));
+            jobElem.AppendChild(propertiesElem);
             return true;
         }
 
@@ -50,19 +49,19 @@ namespace VelbeVio
         /// </summary>
         public bool CreateArchiveJobFile(string sOrigFileName, uint nCopies)
         {
-            bool flag = true;
+            bool fOk = true;
             try
             {
-                this.trace.TraceEvent(TraceEventType.Information, 1, "Create Archive Job: {0}.  {1} copies.", new object[] { sOrigFileName, nCopies });
+                this.trace.TraceEvent(TraceEventType.Information, 1, "Create Archive Job: {0}.  {1} copies.", sOrigFileName, nCopies);
                 this.BuildArchivedJobFile(sOrigFileName, nCopies);
                 this.m_xmlDoc.Save(this.m_sNewFileName);
             }
             catch (Exception exception)
             {
                 this.trace.TraceEvent(TraceEventType.Critical, 1, "Create Archive Job File error. " + exception.Message);
-                flag = false;
+                fOk = false;
             }
-            return flag;
+            return fOk;
         }
     }
 }
