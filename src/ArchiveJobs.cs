@@ -29,7 +29,7 @@ namespace VelbeVio
         // EnumArchiveJobs
         public void EnumArchiveJobs()
         {
-            JobInfo HL_job;
+            JobInfo myJobInfo;
             UInt32 index = 0;
 
             // clear the archive job array
@@ -50,11 +50,11 @@ namespace VelbeVio
                 // The job is added before its file is read, so a file that fails to load stays in
                 // the list with the default count of one.
                 m_ArchiveJobsArray.Add(new JobInfo());
-                HL_job = (JobInfo)m_ArchiveJobsArray[(int)index];
-                HL_job.sFileName = ArchiveFile.FullName;
+                myJobInfo = (JobInfo)m_ArchiveJobsArray[(int)index];
+                myJobInfo.sFileName = ArchiveFile.FullName;
 
                 // get the copy count from the xml job file
-                GetXMLJobInfo(HL_job);
+                GetXMLJobInfo(myJobInfo);
 
                 // increment the array index
                 index++;

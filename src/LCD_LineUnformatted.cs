@@ -11,14 +11,14 @@ namespace VelbeVio
 
         private string m_sLineToDisplay;
         private string m_sLineNotFormatted;
-        private ArrayList m_sFormatterArgs;
+        private ArrayList m_FormatterArgs;
         private string m_sNextState;
         private string m_sAction;
         private bool m_fSelector;
 
         public LCD_LineUnformatted(string sInit)
         {
-            this.m_sFormatterArgs = new ArrayList();
+            this.m_FormatterArgs = new ArrayList();
             // sInit goes to the display text; the unformatted text, next state and action start
             // null.
             this.m_sLineToDisplay = sInit;
@@ -26,7 +26,7 @@ namespace VelbeVio
 
         public void ClearFormatterArgs()
         {
-            this.m_sFormatterArgs.Clear();
+            this.m_FormatterArgs.Clear();
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace VelbeVio
         /// </summary>
         public ArrayList FormatterArgs()
         {
-            return this.m_sFormatterArgs;
+            return this.m_FormatterArgs;
         }
 
         public string sAction

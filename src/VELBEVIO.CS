@@ -215,8 +215,8 @@ namespace VelbeVio
 
 			FileStream myFileStream = null;
             uint nJobID = 0;
-            uint Contribution = 0;
-            uint nNumJobsCompleted = 0;
+            uint nDiscsToDo = 0;
+            uint nDiscsCompleted = 0;
             string sInkType = "";
 
             myRobotStatus.nNumJobsRunning = 0;
@@ -272,16 +272,16 @@ namespace VelbeVio
                         }
 
                         // There must discs left to convert for this job so accumulate 
-                        if (XML_Tools.XmlHelper.GetItemValue(jobNode, "DISCS", ref Contribution))
+                        if (XML_Tools.XmlHelper.GetItemValue(jobNode, "DISCS", ref nDiscsToDo))
                         {
-                            myRobotStatus.nDiscsRemainingTotal += Contribution;
+                            myRobotStatus.nDiscsRemainingTotal += nDiscsToDo;
 
                             // Need to subtract the number of completed (Convert complete) disc already done.
                             XmlNode     statsNode = jobNode.SelectSingleNode("STATISTICS");
 
-                            if (XML_Tools.XmlHelper.GetItemValue(statsNode, "COMPLETED", ref nNumJobsCompleted))
+                            if (XML_Tools.XmlHelper.GetItemValue(statsNode, "COMPLETED", ref nDiscsCompleted))
                             {
-                                myRobotStatus.nDiscsRemainingTotal -= nNumJobsCompleted;
+                                myRobotStatus.nDiscsRemainingTotal -= nDiscsCompleted;
                             }
                         }
                     }
@@ -788,7 +788,7 @@ namespace VelbeVio
            bool fRet = false;
            IntPtr hPrinter      = new IntPtr(0);
            Int32 cReturnType = 3;
-           Int32 i;
+           Int32 cbNeeded;
            DOCINFOA di          = new DOCINFOA();
            Byte[] bStart        = new Byte[2];
            bool fSuccess = true;
@@ -814,12 +814,12 @@ namespace VelbeVio
                        int dwError = Marshal.GetLastWin32Error();
                    }
 
-                   i = 0;
+                   cbNeeded = 0;
                    if (fSuccess == true)
                    {
-                       if (GetPrinterData(hPrinter, szValue, ref cReturnType, ref bytes[0], 100, ref i) == 0)
+                       if (GetPrinterData(hPrinter, szValue, ref cReturnType, ref bytes[0], 100, ref cbNeeded) == 0)
                        {
-                           if (i <= 1)
+                           if (cbNeeded <= 1)
                            {
                                fRet = false;
                                ClosePrinter(hPrinter);
@@ -917,14 +917,14 @@ namespace VelbeVio
         // This method polls the robot status file and raises an event with the status it read.
         public void DoMonitoring()
         {
-            XML_RobotStatus         RobotStatus    = new XML_RobotStatus(m_sStatusFile, trace);
+            XML_RobotStatus         myXMLRobotStatus = new XML_RobotStatus(m_sStatusFile, trace);
 
             while (!_shouldStop)
             {
                 // Delay for (3 seconds) between each check to give the current state a chance to be displayed
                 Thread.Sleep(3000);
 
-                if (RobotStatus.GetRobotStatusFromXML(ref m_RobotStatus) == true)
+                if (myXMLRobotStatus.GetRobotStatusFromXML(ref m_RobotStatus) == true)
                 {
                     RobotActivity(m_RobotStatus);
                 }
@@ -932,7 +932,7 @@ namespace VelbeVio
                 {
                     Thread.Sleep(50);
                     // Try one more time
-                    if (RobotStatus.GetRobotStatusFromXML(ref m_RobotStatus) == true)
+                    if (myXMLRobotStatus.GetRobotStatusFromXML(ref m_RobotStatus) == true)
                     {
                         RobotActivity(m_RobotStatus);
                     }

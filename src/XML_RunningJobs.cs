@@ -41,13 +41,13 @@ namespace VelbeVio
 		bool GetActiveJobsFromXML()
 		{
 			//* 1. Get active job names from PTP_Status.xml file
-			bool bMatch = true;					//* IO error flag (locking.)	(2007-10-18)
+			bool fOk = true;					//* IO error flag (locking.)	(2007-10-18)
 			// Shared read/write so the file can be read while another process is still writing it.
 			FileStream objIORead = null;
             UInt32 nJobID = 0;
             UInt32 nCount = 0;
             JobInfo jobinfo;
-            String sRJ = "";
+            String sJobName = "";
             XmlDocument xmlDocStatus = new XmlDocument();
 
 			//* Open Status File (XML) for I/O
@@ -69,10 +69,10 @@ namespace VelbeVio
 				{
 					objIORead.Close();
 				}
-				bMatch = false;
+				fOk = false;
             }
 			
-			if ( bMatch && (xmlDocStatus != null) ) 
+			if ( fOk && (xmlDocStatus != null) ) 
 			{
 				//Management of robots - Status file XML is accessible at this point
 				XmlNodeList robotNodeList;
@@ -85,14 +85,14 @@ namespace VelbeVio
 					    // A job is listed only when both JOB_ID and NAME are readable; others are
 					    // skipped silently.
 					    if ( XML_Tools.XmlHelper.GetItemValue(jobNode, "JOB_ID", ref nJobID) &&
-                            XML_Tools.XmlHelper.GetItemValue(jobNode, "NAME", ref sRJ) )
+                            XML_Tools.XmlHelper.GetItemValue(jobNode, "NAME", ref sJobName) )
 					    {
 		                        m_RunningJobsList.Add(new JobInfo());
                                 // nCount tracks the index of the entry just added, since only
                                 // valid jobs are appended.
                                 jobinfo = (JobInfo)m_RunningJobsList[(int)nCount];
                                 jobinfo.nJobID = nJobID;
-                                jobinfo.sFileName = sRJ;
+                                jobinfo.sFileName = sJobName;
                                 nCount++;							
 					    }
 					}
@@ -119,11 +119,11 @@ namespace VelbeVio
                         Trace.WriteLine(eXML.Message);
                         Trace.Unindent();
 
-                    bMatch = false;
+                    fOk = false;
                 }
 			}
 
-			return bMatch;
+			return fOk;
 		}
 
 		//* RunningJobList:: Return the running job list.	(2007-09-11)
