@@ -273,7 +273,7 @@ namespace VelbeVio
                     {
                         // We don't have a line selected, and we're in the archive job copies selection screne
                         string sAction = myTransition.sAction.ToLower();
-                        var sNextState = myTransition.sNextState;
+                        string sNextState = myTransition.sNextState;
                         
                         if (sAction == "act_copies_plus")
                         {
@@ -392,16 +392,16 @@ namespace VelbeVio
                     // Moving past line 4 turns the page only if more jobs remain beyond the
                     // current page. With 9 jobs on page 2, 9 > 8 moves to page 3, line 1. With
                     // exactly 8 jobs the selector stays on line 4.
-                    if (m_State.LineSelected > 4)
+                    if (m_State.LineSelected > m_State.NumLcdLines)
                     {
-                        if (m_ArchiveJobs.ArchiveJobCount() > (m_State.ArchiveJobsPageNum * 4))
+                        if (m_ArchiveJobs.ArchiveJobCount() > (m_State.ArchiveJobsPageNum * m_State.NumLcdLines))
                         {
                             m_State.ArchiveJobsPageNum++;
                             m_State.LineSelected = 1;
                         }
                         else
                         {
-                            m_State.LineSelected = 4;
+                            m_State.LineSelected = m_State.NumLcdLines;
                         }
                     }
                     else if (m_State.GetLCDLine(m_State.LineSelected).fSelector == false)
@@ -413,16 +413,16 @@ namespace VelbeVio
                 {
                     m_State.LineSelected++;
 
-                    if (m_State.LineSelected > 4)
+                    if (m_State.LineSelected > m_State.NumLcdLines)
                     {
-                        if (m_RunningJobs.RunningJobsCount() > (m_State.RunningJobsPageNum * 4))
+                        if (m_RunningJobs.RunningJobsCount() > (m_State.RunningJobsPageNum * m_State.NumLcdLines))
                         {
                             m_State.RunningJobsPageNum++;
                             m_State.LineSelected = 1;
                         }
                         else
                         {
-                            m_State.LineSelected = 4;
+                            m_State.LineSelected = m_State.NumLcdLines;
                         }
                     }
                     else if (m_State.GetLCDLine(m_State.LineSelected).fSelector == false)
@@ -433,7 +433,7 @@ namespace VelbeVio
                 else
                 {
                     // Plain menus have no paging, so the selector stays on the selectable lines 1 to 4.
-                    if (m_State.LineSelected < 4 && m_State.GetLCDLine(m_State.LineSelected + 1).fSelector)
+                    if (m_State.LineSelected < m_State.NumLcdLines && m_State.GetLCDLine(m_State.LineSelected + 1).fSelector)
                     {
                         m_State.LineSelected++;
                     }
@@ -461,7 +461,7 @@ namespace VelbeVio
                         if (m_State.ArchiveJobsPageNum > 1)
                         {
                             m_State.ArchiveJobsPageNum--;
-                            m_State.LineSelected = 4;
+                            m_State.LineSelected = m_State.NumLcdLines;
                         }
                         else
                         {
@@ -478,7 +478,7 @@ namespace VelbeVio
                         if (m_State.RunningJobsPageNum > 1)
                         {
                             m_State.RunningJobsPageNum--;
-                            m_State.LineSelected = 4;
+                            m_State.LineSelected = m_State.NumLcdLines;
                         }
                         else
                         {
@@ -749,13 +749,13 @@ namespace VelbeVio
         {
             string sReturnStr = "";
 
-            switch (nBinType)
+            switch ((DiscTypes)nBinType)
             {
-                case 0:     sReturnStr = "CD-R";      break;
-                case 1:     sReturnStr = "DVD-R";     break;
-                case 2:     sReturnStr = "DVD-R DL";  break;
-                case 3:     sReturnStr = "BD-R";      break;
-                case 4:     sReturnStr = "BD-R DL";   break;
+                case DiscTypes.CD:       sReturnStr = "CD-R";      break;
+                case DiscTypes.DVD:      sReturnStr = "DVD-R";     break;
+                case DiscTypes.DVD_DL:   sReturnStr = "DVD-R DL";  break;
+                case DiscTypes.BluRay:   sReturnStr = "BD-R";      break;
+                case DiscTypes.BluRayDL: sReturnStr = "BD-R DL";   break;
                 default:    sReturnStr = "?";         break;
             }
             return sReturnStr;
@@ -771,7 +771,7 @@ namespace VelbeVio
             // Page and line are both 1-based and each page holds four lines, so page 2, line 3
             // gives index (2-1)*4 + (3-1) = 6. Returns false and leaves the ref argument untouched
             // when the index is past the end of the list.
-            uint nSelectedJobIdx = ((nPageNum - 1) * 4) + (nLineNum - 1);
+            uint nSelectedJobIdx = ((nPageNum - 1) * m_State.NumLcdLines) + (nLineNum - 1);
             if (nSelectedJobIdx < myArchiveList.Count)
             {
                 myJobInfo = (JobInfo)myArchiveList[(int)nSelectedJobIdx];
@@ -790,7 +790,7 @@ namespace VelbeVio
             // Same 1-based paging as the archive list: four running jobs per page, so page 3, line
             // 1 maps to index 8. Returns false without touching the ref argument when no job
             // exists at that slot.
-            uint nSelectedJobIdx = ((nPageNum - 1) * 4) + (nLineNum - 1);
+            uint nSelectedJobIdx = ((nPageNum - 1) * m_State.NumLcdLines) + (nLineNum - 1);
             if (nSelectedJobIdx < myRunningList.Count)
             {
                 myJobInfo = (JobInfo)myRunningList[(int)nSelectedJobIdx];
